@@ -39,6 +39,9 @@ namespace Mul
         }
         public void DisplayLevel(int level)
         {
+            GridRecords.Items.Clear();
+            AddTable(GameType.GameMul, level, -1);
+            AddTable(GameType.GameDiv, level, -1);
         }
 
         public void DisplayLast(GameType gt, int level, int position)
