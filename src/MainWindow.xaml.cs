@@ -18,21 +18,24 @@ namespace Mul
                 CmbLevel.Items.Add(level);
             }
             CmbLevel.SelectedItem = App.AppUsersTable.GetUserData(App.AppUsersTable.AllUserStats.LastUser).LastLevel[0];
-            FillNames();
+            FillNames(App.AppUsersTable.AllUserStats.LastUser);
             GameScreen.GameFinishedCallback = GameFinished;
             GameScreen.GameStoppedCallback = GameStopped;
             RecordsScreen.BtnClose.Click += (sender, e) =>
             {
-                FillNames();
+                FillNames(CmbName.Text);
                 ShowScreen(StartPanel);
             };
             Closing += GameScreen.Closing;
         }
 
-        private void FillNames()
+        /// <summary>
+        /// A new ItemsSource may clear an editable ComboBox's text, so the name is set after it.
+        /// </summary>
+        private void FillNames(string name)
         {
             CmbName.ItemsSource = App.AppUsersTable.GetUserList();
-            CmbName.Text = App.AppUsersTable.AllUserStats.LastUser;
+            CmbName.Text = name;
         }
 
         private void ShowScreen(UIElement screen)
