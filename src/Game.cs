@@ -130,7 +130,7 @@ namespace Mul
             _gameType = gt;
             _visualState.Level = level;
             _visualState.Score = 0;
-            _speed = 1.0;
+            _speed = SpeedInit;
             _lives = 5;
             UpdateLives();
             NextPrimer();
@@ -164,7 +164,7 @@ namespace Mul
                 // The i-th lowest value out of n gets ln(e - 1.718*i/n)^4 + 0.1; i = 0 gives 1.1
                 // and the weight falls toward 0.1 as i nears n. The lowest value then gets a
                 // further +1.
-                var Weight = Math.Pow(Math.Log(2.718281828459045 - (double)i / ((double)n)*1.718281828459045), 4) + SpeedIncrement;
+                var Weight = Math.Pow(Math.Log(Math.E - (double)i / n * (Math.E - 1)), 4) + SpeedIncrement;
                 if (i == 0) Weight += 1;
                 WeightOfMul.Add(
                     statsoftries.ElementAt(i),
