@@ -261,10 +261,9 @@ namespace Mul
                     break;
                 case States.EndGame:
                     _statetimer.Stop();
-                    var gametime = System.DateTime.Now;
                     GameResult = new RecordItem
                     {
-                        DateTime = gametime,
+                        DateTime = System.DateTime.Now,
                         Score = _visualState.Score,
                         Username = _userData.UserName,
 

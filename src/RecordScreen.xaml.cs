@@ -30,7 +30,7 @@ namespace Mul
             List<RecordItem> tab = App.AppRecordsTable.AllRecords.TabAllRecords[gt].TabLevels[level].TabItems;
             for (int i = 0; i < tab.Count; i++)
             {
-                int n = GridRecords.Items.Add(tab[i]);
+                GridRecords.Items.Add(tab[i]);
                 // Grid rows come only from this table after the Clear in DisplayLast, so the table
                 // index matches the grid index.
                 if (i == selected)

@@ -58,7 +58,7 @@ namespace Mul
 
         private UserData CreateUser(string username)
         {
-            var userdata = new UserData
+            return new UserData
             {
                 LastLevel = new[] { 4 },
                 Stats = new LevelStats()
@@ -67,7 +67,6 @@ namespace Mul
                 },
                 UserName = username
             };
-            return userdata;
         }
 
         public void Save()
