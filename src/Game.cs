@@ -150,7 +150,7 @@ namespace Mul
         /// </summary>
         private void NextPrimer()
         {
-            var WeightOfMul = new SortedDictionary<int, double>();
+            var WeightOfStat = new SortedDictionary<int, double>();
             var statsoftries = new SortedSet<int>();
             // Collects each distinct statistic value, in ascending order.
             for (int m1 = 2; m1 <= _visualState.Level; m1++)
@@ -166,7 +166,7 @@ namespace Mul
                 // further +1.
                 var Weight = Math.Pow(Math.Log(Math.E - (double)i / n * (Math.E - 1)), 4) + SpeedIncrement;
                 if (i == 0) Weight += 1;
-                WeightOfMul.Add(
+                WeightOfStat.Add(
                     statsoftries.ElementAt(i),
                     Weight
                 );
@@ -174,20 +174,20 @@ namespace Mul
             // The keys are running totals, so each pair takes up a slice of the range equal to its
             // weight. Weights are at least 0.1, so the totals strictly increase and no key
             // repeats.
-            var myDic = new SortedDictionary<double, Point>();
+            var pairsByWeightSum = new SortedDictionary<double, Point>();
             double WeightSum = 0.0;
             for (int m1 = 2; m1 <= _visualState.Level; m1++)
                 for (int m2 = 2; m2 <= _visualState.Level; m2++)
                     if (m1 != _curPrimerMul1 || m2 != _curPrimerMul2)
                     {
-                        WeightSum += WeightOfMul[_userData.Stats.Statistics[m1 - 2, m2 - 2]];
-                        myDic.Add(WeightSum, new Point(m1, m2));
+                        WeightSum += WeightOfStat[_userData.Stats.Statistics[m1 - 2, m2 - 2]];
+                        pairsByWeightSum.Add(WeightSum, new Point(m1, m2));
                     }
             double theLottery = _rnd.NextDouble() * WeightSum;
             if (theLottery >= WeightSum) throw new InvalidDataException();
             // Takes the first pair whose running total is above the draw, which is the slice the
             // draw fell into.
-            foreach (var wMul in myDic)
+            foreach (var wMul in pairsByWeightSum)
                 if (wMul.Key > theLottery)
                 {
                     _curPrimerMul1 = (int)wMul.Value.X;
@@ -241,7 +241,7 @@ namespace Mul
                 case States.GoodAnswer:
                     _speed += SpeedIncrement;
                     UpdateStatistics(_curPrimerMul1, _curPrimerMul2, 1);
-                    teststat();
+                    PrintStatistics();
                     enteredResult.IsEnabled = false;
                     // Ticks of 50 ms: 1 second of feedback after a right answer and 2 seconds
                     // after a miss.
@@ -252,7 +252,7 @@ namespace Mul
                     break;
                 case States.BadAnswer:
                     UpdateStatistics(_curPrimerMul1, _curPrimerMul2, -1);
-                    teststat();
+                    PrintStatistics();
                     enteredResult.IsEnabled = false;
                     _stateTimerCounter = 40;
                     textPrimerResult.Text = _curPrimerResult.ToString();
@@ -358,7 +358,7 @@ namespace Mul
             GameStoppedCallback();
         }
 
-        private void teststat()
+        private void PrintStatistics()
         {
             Debug.WriteLine("");
             Debug.WriteLine("     2   3   4");
